@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using Lornevia.CommonAndInterfaces.Interop.PersistState;
 using Lornevia.CommonAndInterfaces.Utility;
 using Lornevia.CommonAndInterfaces.Interop.StatusMessageManagement;
+using Logging = Lornevia.CommonAndInterfaces.Utility.Logging;
 
 namespace Lornevia.ScreenManagement.WindowManager
 {

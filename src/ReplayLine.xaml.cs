@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using Lornevia.CommonAndInterfaces.Interop.Parameter2;
 using Lornevia.CommonAndInterfaces.Interop.RemoteCommandManagement;
-using Lornevia.CommonAndInterfaces.Interop.SounderOperationManagement;
 using Lornevia.CommonAndInterfaces.Interop.TransceiverManagement;
 using Lornevia.CommonAndInterfaces.ManagedInterfaces;
 using Lornevia.CommonAndInterfaces.Utility;
@@ -53,21 +52,21 @@ namespace Lornevia.ScreenManagement.WindowManager
         private readonly List<string> _listReplayFiles = new List<string>(5);
         private string _replayFile = string.Empty;
         private readonly List<double> _fileSizesInPercent = new List<double>(5);
-        private string _totalSize = Resources.TotalReplaySize;
+        private string _totalSize = Properties.Resources.TotalReplaySize;
 
 
         private bool _inReplay = true;
         private double _speed;
         private double _percent;
 
-        private string _fileName = Resources.NoReplayFile;
+        private string _fileName = Properties.Resources.NoReplayFile;
         private string _toolTipReplayFile;
         private string _toolTipReplaySize = "0 K";
         private string _toolTipReplaySpeed = string.Empty;
-        private string _singleStep = Resources.SingleStep;
-        private string _replaySpeed = Resources.Speed;
-        private string _maximumSpeed = Resources.MaximumSpeed;
-        string _replayFileName = Resources.ReplayFile;
+        private string _singleStep = Properties.Resources.SingleStep;
+        private string _replaySpeed = Properties.Resources.Speed;
+        private string _maximumSpeed = Properties.Resources.MaximumSpeed;
+        string _replayFileName = Properties.Resources.ReplayFile;
 
         private ServiceLocator _locator;
         private IServiceProvider _integrator;
@@ -740,12 +739,12 @@ namespace Lornevia.ScreenManagement.WindowManager
         /// </summary>
         private void LoadTexts()
         {
-            _fileName = Resources.NoReplayFile;
-            _singleStep = Resources.SingleStep;
-            _replaySpeed = Resources.Speed;
-            _maximumSpeed = Resources.MaximumSpeed;
-            _totalSize = Resources.TotalReplaySize;
-            _replayFileName = Resources.ReplayFile;
+            _fileName = Properties.Resources.NoReplayFile;
+            _singleStep = Properties.Resources.SingleStep;
+            _replaySpeed = Properties.Resources.Speed;
+            _maximumSpeed = Properties.Resources.MaximumSpeed;
+            _totalSize = Properties.Resources.TotalReplaySize;
+            _replayFileName = Properties.Resources.ReplayFile;
         }
 
         public void OnLanguageChanged(object sender, EventArgs e)
