@@ -663,6 +663,29 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
         #region IFormCOM Members
 
+        public void Initialize(IServiceProvider serviceProvider, IHierarchicalParameterStg storage, object[] otherObjects)
+        {
+            // Exceptions are swallowed, so a failure part way through leaves later services null.
+            try
+            {
+                this.serviceProvider = serviceProvider;
+                this.storage = storage;
+                helpManager = serviceProvider.GetService(typeof(IHelpMgr)) as IHelpMgr;
+                parameterServer = serviceProvider.GetService(typeof(IParameterServerDN)) as IParameterServerDN;
+                integrator = serviceProvider.GetService(typeof(IComponentIntegrator)) as IComponentIntegrator;
+
+                ParameterProxySet parameterSet = new ParameterProxySet(parameterServer);
+                parameterSet.Add(formBrightness.Initialize("WindowManager/ScreenBrightness"));
+                formBrightness.ValueChangeEvent += formBrightness_ValueChangeEvent;
+                parameterSet.Subscribe("Local");
+
+                AcquireServices(serviceProvider, otherObjects);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         /// <summary>
         /// State is loaded before NotifyActivating so the derived form sees the restored position
         /// and size. Any exception falls through to return 0, the same code as a dialog closed with

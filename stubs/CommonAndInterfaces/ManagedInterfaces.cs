@@ -62,6 +62,7 @@ namespace Lornevia.CommonAndInterfaces.ManagedInterfaces
 
     public interface IForm
     {
+        void Initialize(IServiceProvider serviceProvider, IHierarchicalParameterStg storage, object[] otherObjects);
         uint Activate(int lModeless);
     }
 
