@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using Lornevia.CommonAndInterfaces.Interop;
 using Lornevia.CommonAndInterfaces.Interop.Parameter2;
+using Lornevia.CommonAndInterfaces.Utility.Logging;
 using Lornevia.CommonAndInterfaces.Utility.Parameter.User.ParameterProxy;
 
 namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
@@ -222,7 +223,15 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
             }
             foreach (Subscription subscription in _subscriptions.Values.Where(s => s.Name == parameter.Name).ToList())
             {
-                subscription.Callback(parameter.BoxedValue, ChangeType.Valuechanged);
+                // A subscriber's failure is logged; the value stays set and the others are still told.
+                try
+                {
+                    subscription.Callback(parameter.BoxedValue, ChangeType.Valuechanged);
+                }
+                catch (Exception ex)
+                {
+                    MsgLog.LogExMessage("Subscriber to " + parameter.Name + " failed", ex);
+                }
             }
         }
 

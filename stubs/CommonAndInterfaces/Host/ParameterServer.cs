@@ -25,6 +25,11 @@ namespace Lornevia.CommonAndInterfaces.Host
         private readonly Dictionary<int, Subscription> _subscriptions = new Dictionary<int, Subscription>();
         private int _nextCookie = 1;
 
+        public IEnumerable<string> Components
+        {
+            get { return _providers.Keys; }
+        }
+
         public void Register(string component, IParameterProviderDN provider)
         {
             _providers[component] = provider;
