@@ -21,12 +21,8 @@ namespace WindowManager.Tests
 
         private static MetadataLoadContext LoadWindowManager(out Assembly windowManager)
         {
-            string references = typeof(ThemeTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "Net48ReferenceAssemblies").Value;
             string[] ours = { "Lornevia.ScreenManagement.WindowManager.dll", "Lornevia.CommonAndInterfaces.dll", "MenuSystem.dll" };
-            var paths = Directory.GetFiles(references, "*.dll")
-                .Concat(Directory.GetFiles(Path.Combine(references, "Facades"), "*.dll"))
-                .Concat(ours.Select(file => Path.Combine(AppContext.BaseDirectory, file)));
-            var context = new MetadataLoadContext(new PathAssemblyResolver(paths), "mscorlib");
+            var context = Net48Metadata.Open(ours.Select(file => Path.Combine(AppContext.BaseDirectory, file)));
             windowManager = context.LoadFromAssemblyName("Lornevia.ScreenManagement.WindowManager");
             return context;
         }
