@@ -340,7 +340,11 @@ namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
         {
             cookie = _nextCookie++;
             SubscribeEx_r(parameterName, notificationCallback, cookie, out result);
-            parameterValue = result == RetOk ? _parameters.Find(p => p.Name == parameterName).BoxedValue : null;
+            parameterValue = null;
+            if (result == RetOk)
+            {
+                GetParameter_r(parameterName, out parameterValue, out result);
+            }
         }
 
         public void CloseSubscriptionEx_r(string parameterName, int cookie, out int result)
