@@ -179,11 +179,13 @@ namespace Lornevia.ScreenManagement.WindowManager
                     };
 
             // Function keys are marked handled so no other handler acts on them. The key name, for
-            // example "F5", is published through the PushedFunctionKey parameter.
-            if (functionKeyList.Contains(e.Key))
+            // example "F5", is published through the PushedFunctionKey parameter. F10 arrives as
+            // Key.System with the key itself in SystemKey.
+            Key key = e.Key == Key.System ? e.SystemKey : e.Key;
+            if (functionKeyList.Contains(key))
             {
                 e.Handled = true;//Ensure nobody else uses these keys (Eg. F11)
-                _pushedFunctionKey.Value = e.Key.ToString();
+                _pushedFunctionKey.Value = key.ToString();
             }
             else
             {
@@ -283,12 +285,12 @@ namespace Lornevia.ScreenManagement.WindowManager
             // (-50, 10].
             if (mousePos.X <= HorizontalMargin && mousePos.X > -50)
             {
-                // The interval is updated on every move inside the band, but the timer is
-                // restarted only when the zone changes, so staying at an edge does not keep
-                // postponing the tick.
-                _menuTimer.Interval = new TimeSpan(0, 0, 0, 0, _msMenuLeftOnDelay);
+                // The interval is set and the timer restarted only when the zone changes (setting
+                // the interval of a running timer restarts it too), so staying at an edge does not
+                // keep postponing the tick.
                 if (ScreenPostition.Left != _mouseInScreenPosition)
                 {
+                    _menuTimer.Interval = new TimeSpan(0, 0, 0, 0, _msMenuLeftOnDelay);
                     _menuTimer.Stop();
                     _mouseInScreenPosition = ScreenPostition.Left;
                     _menuTimer.Start();
@@ -296,9 +298,9 @@ namespace Lornevia.ScreenManagement.WindowManager
             }
             else if (mousePos.X >= (grid.ActualWidth - HorizontalMargin) && mousePos.X < grid.ActualWidth + 50)
             {
-                _menuTimer.Interval = new TimeSpan(0, 0, 0, 0, _msMenuRightOnDelay);
                 if (ScreenPostition.Right != _mouseInScreenPosition)
                 {
+                    _menuTimer.Interval = new TimeSpan(0, 0, 0, 0, _msMenuRightOnDelay);
                     _menuTimer.Stop();
                     _mouseInScreenPosition = ScreenPostition.Right;
                     _menuTimer.Start();

@@ -168,13 +168,14 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
             AttachToVisualTree();
 
+            // Before the builders below, which take their size from the title height.
+            TitleHeight = WpfScreenMeasure.Dimension(0.03);
             helpButtonBuilder = new ButtonBuilder(serviceProvider, helpButton, titleHeight, "FormIconHelpNormal", "FormIconHelpDisabled");
             closeButtonBuilder = new ButtonBuilder(serviceProvider, closeButton, titleHeight, "FormIconCloseNormal", "FormIconCloseDisabled");
             minimizeButtonBuilder = new ButtonBuilder(serviceProvider, minimizeButton, titleHeight, "FormIconMinimizeNormal", "FormIconMinimizeDisabled");
             normalizeMaximizeButtonBuilder = new ButtonBuilder(serviceProvider, normalizeMaximizeButton, TitleHeight,
               new IconSet("maximize", "FormIconMaximizeNormal", "FormIconMaximizeDisabled"),
               new IconSet("normalize", "FormIconNormalizeNormal", "FormIconNormalizeDisabled"));
-            TitleHeight = WpfScreenMeasure.Dimension(0.03);
             // Template bindings to TitleHeight and ScreenCurtainOpacity resolve against the form
             // itself and update through Notify.
             this.DataContext = this;

@@ -126,11 +126,12 @@ namespace Lornevia.CommonAndInterfaces.Utility
             _key.SetAttribute(XmlConvert.EncodeLocalName(name), value);
         }
 
+        /// <summary>A null or empty key name names this key itself, as a registry key does.</summary>
         private XmlElement Child(string keyName, bool create)
         {
             if (string.IsNullOrEmpty(keyName))
             {
-                return null;
+                return _key;
             }
             string elementName = XmlConvert.EncodeLocalName(keyName);
             XmlElement child = _key[elementName];
