@@ -5,7 +5,8 @@ using Lornevia.ScreenManagement.WindowManager.FormBase;
 namespace Lornevia.ScreenManagement.WindowManager.Example
 {
     /// <summary>
-    /// A sample FormBase dialog: renames the pane it configures. OK and Apply accept the name.
+    /// A sample FormBase dialog: renames the pane it configures. OK and Apply accept the name. It is
+    /// resizable, so its size is saved with its place.
     /// </summary>
     public class SampleDialog : FormBase.FormBase
     {
@@ -16,8 +17,15 @@ namespace Lornevia.ScreenManagement.WindowManager.Example
         {
             _pane = pane;
             Title = "Pane settings";
-            ResizeMode = ResizeMode.NoResize;
-            OkButtonVisibility = ApplyButtonVisibility = CancelButtonVisibility = HelpButtonVisibility = Visibility.Visible;
+            ResizeMode = ResizeMode.CanResize;
+            Width = 320;
+            Height = 200;
+            OkButtonVisibility = Visibility.Visible;
+            ApplyButtonVisibility = Visibility.Visible;
+            CancelButtonVisibility = Visibility.Visible;
+            HelpButtonVisibility = Visibility.Visible;
+            MinimizeButtonVisibility = Visibility.Visible;
+            MaximizeButtonVisibility = Visibility.Visible;
 
             _title = new TextBox { Text = pane.Title, MinWidth = 200 };
             StackPanel content = new StackPanel();

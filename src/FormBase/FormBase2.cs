@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Shapes;
@@ -750,6 +751,13 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
         // Datacontext for the dialog window is its own view model.  Note that the content
         // will still use their own different data context
         DataContext = _viewModel;
+        // Local bindings, because WPF writes these properties itself with SetValue when the window
+        // is moved or resized: a two-way binding from a style would be replaced by that value.
+        SetBinding(LeftProperty, new Binding("FormLeft") { Mode = BindingMode.TwoWay });
+        SetBinding(TopProperty, new Binding("FormTop") { Mode = BindingMode.TwoWay });
+        SetBinding(WidthProperty, new Binding("FormWidth") { Mode = BindingMode.TwoWay });
+        SetBinding(HeightProperty, new Binding("FormHeight") { Mode = BindingMode.TwoWay });
+        SetBinding(SizeToContentProperty, new Binding("SizeToContent") { Mode = BindingMode.TwoWay });
 
         _viewModel.ResizeMode = ResizeMode;
 

@@ -83,15 +83,13 @@ namespace WindowManager.Tests
                 Type formBase2 = windowManager.GetType(FormBaseNamespace + "FormBase2");
                 Type viewModel = windowManager.GetType(FormBaseNamespace + "FormBaseViewModel");
                 XElement style2 = StyleOf("FormBase2");
-                string[] windowSetters = BindingPaths(style2.Elements(style2.Name.Namespace + "Setter"));
                 string[] container = BindingPaths(style2.Descendants().Single(e => (string)e.Attribute(Xaml + "Name") == "PART_WindowContainer").DescendantsAndSelf());
 
                 // FormBase is its own DataContext.
                 AssertPropertiesExist(formBase, BindingPaths(StyleOf("FormBase").Descendants()), viewModel);
-                // FormBase2's DataContext is its view model; its container's is the window.
-                AssertPropertiesExist(viewModel, windowSetters, viewModel);
+                // FormBase2's container's DataContext is the window; no binding of its style lies outside it.
                 AssertPropertiesExist(formBase2, container, viewModel);
-                Assert.Equal(BindingPaths(style2.Descendants()).Length, windowSetters.Length + container.Length);
+                Assert.Equal(BindingPaths(style2.Descendants()).Length, container.Length);
             }
         }
     }
