@@ -31,7 +31,18 @@ namespace Lornevia.ScreenManagement.WindowManager.Example
             pane.OnClosePane += closed => closed.Visibility = Visibility.Collapsed;
             pane.OnReArrangePane += docked => docked.Position = new Point(0, 0);
             pane.OnConfigurePane += OpenSampleDialog;
+            Loaded += LayOutPane;
             ShowMode();
+        }
+
+        /// <summary>
+        /// Lays the pane out once, at a plain starting place. After a state load the pane skips this
+        /// one place, so the stored one stays.
+        /// </summary>
+        private void LayOutPane(object sender, RoutedEventArgs e)
+        {
+            Loaded -= LayOutPane;
+            pane.Position = new Point(0, 0);
         }
 
         private void ShowMode()
@@ -59,23 +70,85 @@ namespace Lornevia.ScreenManagement.WindowManager.Example
             _parameters.SetParameter_r(parameterName, parameterValue, out result);
         }
 
-        public void GetParameter_r(string parameterName, out object parameterValue, out int result) => _parameters.GetParameter_r(parameterName, out parameterValue, out result);
-        public void SetParameterAttribute_r(string parameterName, string attributeName, object attributeValue, out int result) => _parameters.SetParameterAttribute_r(parameterName, attributeName, attributeValue, out result);
-        public void SerializeParameterInfo_r(string parameterName, object storage, out int result) => _parameters.SerializeParameterInfo_r(parameterName, storage, out result);
-        public void SubscribeEx1_r(string parameterName, object notificationCallback, out int cookie, out object parameterValue, out int result) => _parameters.SubscribeEx1_r(parameterName, notificationCallback, out cookie, out parameterValue, out result);
-        public void GetNextParameter_r(out string parameterName, out int result) => _parameters.GetNextParameter_r(out parameterName, out result);
-        public void SetParameterByTime_r(string parameterName, object parameterValue, ulong time, out int result) => _parameters.SetParameterByTime_r(parameterName, parameterValue, time, out result);
-        public void CloseSubscriptionEx_r(string parameterName, int cookie, out int result) => _parameters.CloseSubscriptionEx_r(parameterName, cookie, out result);
-        public void GetParameterAttribute_r(string parameterName, string attributeName, out object attribute, out int result) => _parameters.GetParameterAttribute_r(parameterName, attributeName, out attribute, out result);
-        public void GetParameterCount_r(out int count, out int result) => _parameters.GetParameterCount_r(out count, out result);
-        public void EnumParameters_r(out object enumerator, out int result) => _parameters.EnumParameters_r(out enumerator, out result);
-        public void GetParameterByTime_r(string parameterName, ulong time, out object parameterValue, out int result) => _parameters.GetParameterByTime_r(parameterName, time, out parameterValue, out result);
-        public void FindParameter_r(string parameterName, out object parameter, out int result) => _parameters.FindParameter_r(parameterName, out parameter, out result);
-        public void SubscribeEx_r(string parameterName, object notificationCallback, int cookie, out int result) => _parameters.SubscribeEx_r(parameterName, notificationCallback, cookie, out result);
-        public void GetFirstParameter_r(out string parameterName, out int result) => _parameters.GetFirstParameter_r(out parameterName, out result);
-        public void GetErrorInformation(out string info) => _parameters.GetErrorInformation(out info);
+        public void GetParameter_r(string parameterName, out object parameterValue, out int result)
+        {
+            _parameters.GetParameter_r(parameterName, out parameterValue, out result);
+        }
 
-        public bool LoadConfiguration(IHierarchicalParameterStg stg) => true;
+        public void SetParameterAttribute_r(string parameterName, string attributeName, object attributeValue, out int result)
+        {
+            _parameters.SetParameterAttribute_r(parameterName, attributeName, attributeValue, out result);
+        }
+
+        public void SerializeParameterInfo_r(string parameterName, object storage, out int result)
+        {
+            _parameters.SerializeParameterInfo_r(parameterName, storage, out result);
+        }
+
+        public void SubscribeEx1_r(string parameterName, object notificationCallback, out int cookie, out object parameterValue, out int result)
+        {
+            _parameters.SubscribeEx1_r(parameterName, notificationCallback, out cookie, out parameterValue, out result);
+        }
+
+        public void GetNextParameter_r(out string parameterName, out int result)
+        {
+            _parameters.GetNextParameter_r(out parameterName, out result);
+        }
+
+        public void SetParameterByTime_r(string parameterName, object parameterValue, ulong time, out int result)
+        {
+            _parameters.SetParameterByTime_r(parameterName, parameterValue, time, out result);
+        }
+
+        public void CloseSubscriptionEx_r(string parameterName, int cookie, out int result)
+        {
+            _parameters.CloseSubscriptionEx_r(parameterName, cookie, out result);
+        }
+
+        public void GetParameterAttribute_r(string parameterName, string attributeName, out object attribute, out int result)
+        {
+            _parameters.GetParameterAttribute_r(parameterName, attributeName, out attribute, out result);
+        }
+
+        public void GetParameterCount_r(out int count, out int result)
+        {
+            _parameters.GetParameterCount_r(out count, out result);
+        }
+
+        public void EnumParameters_r(out object enumerator, out int result)
+        {
+            _parameters.EnumParameters_r(out enumerator, out result);
+        }
+
+        public void GetParameterByTime_r(string parameterName, ulong time, out object parameterValue, out int result)
+        {
+            _parameters.GetParameterByTime_r(parameterName, time, out parameterValue, out result);
+        }
+
+        public void FindParameter_r(string parameterName, out object parameter, out int result)
+        {
+            _parameters.FindParameter_r(parameterName, out parameter, out result);
+        }
+
+        public void SubscribeEx_r(string parameterName, object notificationCallback, int cookie, out int result)
+        {
+            _parameters.SubscribeEx_r(parameterName, notificationCallback, cookie, out result);
+        }
+
+        public void GetFirstParameter_r(out string parameterName, out int result)
+        {
+            _parameters.GetFirstParameter_r(out parameterName, out result);
+        }
+
+        public void GetErrorInformation(out string info)
+        {
+            _parameters.GetErrorInformation(out info);
+        }
+
+        public bool LoadConfiguration(IHierarchicalParameterStg stg)
+        {
+            return true;
+        }
 
         public bool AcquireServices(IServiceProvider integrator)
         {
@@ -83,9 +156,20 @@ namespace Lornevia.ScreenManagement.WindowManager.Example
             return true;
         }
 
-        public bool Start() => true;
-        public bool Stop() => true;
-        public bool ReleaseServices() => true;
+        public bool Start()
+        {
+            return true;
+        }
+
+        public bool Stop()
+        {
+            return true;
+        }
+
+        public bool ReleaseServices()
+        {
+            return true;
+        }
 
         /// <summary>The pane's place lies under SamplePane, the sample dialog's under SampleDialog.</summary>
         public void LoadState_r(object pUnkStateContext, int persistStateFlag, object pIUnkClientsEnum, out int result)
@@ -99,9 +183,14 @@ namespace Lornevia.ScreenManagement.WindowManager.Example
             }
         }
 
+        /// <summary>A closed pane has no size, so it is not saved and the place saved before stays.</summary>
         public void SaveState_r(object pUnkStateContext, int persistStateFlag, object pIUnkClientsEnum, out int result)
         {
-            pane.SaveState_r(new ParamStg(pUnkStateContext).Clone("SamplePane"), persistStateFlag, pIUnkClientsEnum, out result);
+            result = 0;
+            if (pane.Visibility == Visibility.Visible)
+            {
+                pane.SaveState_r(new ParamStg(pUnkStateContext).Clone("SamplePane"), persistStateFlag, pIUnkClientsEnum, out result);
+            }
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lornevia.ScreenManagement.WindowManager.FormBase;
 
 namespace Lornevia.ScreenManagement.WindowManager.Example
 {

@@ -1,7 +1,8 @@
 // Stand-in for the host's transceiver manager, which is not to be had: it replays no sonar data. It
 // keeps the replay parameters and, while OperationControl/PlayState is "Running", moves
 // ReplayFileOffset on by a hundredth of the current file at every AcousticDeviceSynchroniser/Interval
-// milliseconds, through the files of ReplayFileList (";"-joined paths) in turn, and stops at the end.
+// milliseconds, through the files of ReplayFileList (";"-joined paths) in turn, and stops at the end;
+// playing again from there starts from the first file.
 using System;
 using System.IO;
 using System.Linq;
@@ -40,7 +41,7 @@ namespace Lornevia.CommonAndInterfaces.Host
             ParameterProxySet parameterSet = new ParameterProxySet(parameterServer);
             parameterSet.Add(_playState.Initialize("OperationControl/PlayState"));
             parameterSet.Add(_interval.Initialize("AcousticDeviceSynchroniser/Interval"));
-            _playState.ValueChangeEvent += (sender, args) => _timer.IsEnabled = (args.parameterValue as string) == "Running";
+            _playState.ValueChangeEvent += (sender, args) => PlayStateChanged((args.parameterValue as string) == "Running");
             _interval.ValueChangeEvent += (sender, args) => _timer.Interval = TimeSpan.FromMilliseconds(Math.Max(1, _interval.GetValue()));
             parameterSet.Subscribe("Local");
         }
@@ -48,6 +49,23 @@ namespace Lornevia.CommonAndInterfaces.Host
         private string[] Files()
         {
             return _replayFileList.Value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        private static long Length(string file)
+        {
+            return File.Exists(file) ? new FileInfo(file).Length : 0;
+        }
+
+        /// <summary>Playing a replay that has reached the end of its last file starts it again from the first.</summary>
+        private void PlayStateChanged(bool running)
+        {
+            string[] files = Files();
+            if (running && files.Length > 0 && _replayFileName.Value == files[files.Length - 1] && _replayFileOffset.Value >= Length(files[files.Length - 1]))
+            {
+                _replayFileName.Value = files[0];
+                _replayFileOffset.Value = 0;
+            }
+            _timer.IsEnabled = running;
         }
 
         private void Advance()
@@ -60,7 +78,7 @@ namespace Lornevia.CommonAndInterfaces.Host
                 _playState.AcceptChanges();
                 return;
             }
-            long length = File.Exists(files[index]) ? new FileInfo(files[index]).Length : 0;
+            long length = Length(files[index]);
             long offset = _replayFileOffset.Value + Math.Max(1, length / 100);
             if (offset < length)
             {
