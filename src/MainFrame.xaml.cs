@@ -271,13 +271,13 @@ namespace Lornevia.ScreenManagement.WindowManager
             // Use a slightly imprecise but significantly more performance friendly mechanism when XamlExlorer is open
             else if (_previousMousePoint.X > (grid.ActualWidth / 2))
             {
-                // -1 because the mouse X position on the right is always 1 out for some reason
-                mousePos.X = grid.ActualWidth - MainFrame.HorizontalMargin - 1;
+                // One pixel inside the right edge band, so leaving here counts as the right edge
+                mousePos.X = grid.ActualWidth - MainFrame.HorizontalMargin + 1;
             }
             else
             {
-                // 1 pixel off because the X position on the left is always less than 1 for some reason
-                mousePos.X = MainFrame.HorizontalMargin + 1;
+                // One pixel inside the left edge band, so leaving here counts as the left edge
+                mousePos.X = MainFrame.HorizontalMargin - 1;
             }
 
             // The band reaches 50 pixels outside the grid, so a pointer that has just left past

@@ -230,8 +230,8 @@ namespace Lornevia.ScreenManagement.WindowManager
 
         /// <summary>
         /// When the panel shrinks, the pane is moved back inside. With a new width of 500, left 400
-        /// and width 200, left becomes 300. It never goes below 0. This sets Margin directly, not
-        /// Position.
+        /// and width 200, left becomes 300. It never goes below 0. This sets Margin and the position
+        /// field directly, not Position, whose setter skips one set after a state load.
         /// </summary>
         private void parentPanel_SizeChanged(object sender, SizeChangedEventArgs e)
         {
@@ -246,6 +246,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                 newMargin.Top = Math.Max(0, e.NewSize.Height - ActualHeight);
             }
 
+            position = new Point(newMargin.Left, newMargin.Top);
             this.Margin = newMargin;
         }
 
@@ -424,6 +425,11 @@ namespace Lornevia.ScreenManagement.WindowManager
         public void Dispose()
         {
             Close();
+            // The panel outlives the pane, so it must not keep the pane through its handler.
+            if (panel != null)
+            {
+                panel.SizeChanged -= parentPanel_SizeChanged;
+            }
         }
         #endregion
 

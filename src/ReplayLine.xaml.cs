@@ -52,6 +52,11 @@ namespace Lornevia.ScreenManagement.WindowManager
         private readonly List<string> _listReplayFiles = new List<string>(5);
         private string _replayFile = string.Empty;
         private readonly List<double> _fileSizesInPercent = new List<double>(5);
+        /// <summary>
+        /// The progress timer reads the file list and its shares on a thread-pool thread while a
+        /// change of operation mode rebuilds them, so both hold this lock.
+        /// </summary>
+        private readonly object _replayFilesLock = new object();
         private string _totalSize = Properties.Resources.TotalReplaySize;
 
 
@@ -256,25 +261,28 @@ namespace Lornevia.ScreenManagement.WindowManager
         /// </summary>
         private void CalculateProgressPosition()
         {
-            if (_totalReplaySize > 0)
+            lock (_replayFilesLock)
             {
-                int fileIndex = _listReplayFiles.IndexOf(_replayFile);
-                double startValue = 0.0;
-
-                // An index of 0, or -1 when the current file is not in the list (including a null
-                // name), falls back to the offset share alone.
-                if ((fileIndex > 0) && (fileIndex < _fileSizesInPercent.Count))
+                if (_totalReplaySize > 0)
                 {
-                    for (int i = 0; i < fileIndex; i++)
+                    int fileIndex = _listReplayFiles.IndexOf(_replayFile);
+                    double startValue = 0.0;
+
+                    // An index of 0, or -1 when the current file is not in the list (including a null
+                    // name), falls back to the offset share alone.
+                    if ((fileIndex > 0) && (fileIndex < _fileSizesInPercent.Count))
                     {
-                        startValue += _fileSizesInPercent[i];
-                    }
+                        for (int i = 0; i < fileIndex; i++)
+                        {
+                            startValue += _fileSizesInPercent[i];
+                        }
 
-                    Percent = startValue + ((double)_replayFileOffset / (double)_totalReplaySize);
-                }
-                else
-                {
-                    Percent = (double)_replayFileOffset / (double)_totalReplaySize;
+                        Percent = startValue + ((double)_replayFileOffset / (double)_totalReplaySize);
+                    }
+                    else
+                    {
+                        Percent = (double)_replayFileOffset / (double)_totalReplaySize;
+                    }
                 }
             }
         }
@@ -290,42 +298,46 @@ namespace Lornevia.ScreenManagement.WindowManager
                 return;
             }
 
-            _listReplayFiles.Clear();
-            _totalReplaySize = 0;
-            _fileSizesInPercent.Clear();
-            object value;
-            int error;
-
-
-            _transceiverManager.GetParameter_r("ReplayFileList", out value, out error);
-            if (error < 0)
+            lock (_replayFilesLock)
             {
-                return;
-            }
-            // Every entry after splitting on ';' must name an existing file, because the size loop
-            // reads FileInfo.Length for each one.
-            _listReplayFiles.AddRange(((string)value).Split(';'));
+                _listReplayFiles.Clear();
+                _totalReplaySize = 0;
+                _fileSizesInPercent.Clear();
+                object value;
+                int error;
 
-            List<long> fileSizes = new List<long>(_listReplayFiles.Count);
 
-            foreach (string fileName in _listReplayFiles)
-            {
-                FileInfo fi = new FileInfo(fileName);
-                _totalReplaySize += fi.Length;
-                fileSizes.Add(fi.Length);
-            }
-
-            if (_totalReplaySize > 0)
-            {
-                // (size + 512) / 1024 rounds to the nearest K: 1536 bytes shows as 2 K and 1535
-                // bytes as 1 K. The tooltip keeps its previous text when the total is zero.
-                ToolTipReplaySize = _totalSize + ": " + ((_totalReplaySize + 512) / 1024) + " K";
-
-                foreach (long fsize in fileSizes)
+                _transceiverManager.GetParameter_r("ReplayFileList", out value, out error);
+                if (error < 0)
                 {
-                    // The shares sum to 1 and stay in list order, which CalculateProgressPosition
-                    // relies on when it indexes them by file position.
-                    _fileSizesInPercent.Add((double)fsize / (double)_totalReplaySize);
+                    return;
+                }
+                // Empty entries, as in an empty list, are left out, and a file that no longer
+                // exists counts with size 0.
+                _listReplayFiles.AddRange(((string)value).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+
+                List<long> fileSizes = new List<long>(_listReplayFiles.Count);
+
+                foreach (string fileName in _listReplayFiles)
+                {
+                    FileInfo fi = new FileInfo(fileName);
+                    long length = fi.Exists ? fi.Length : 0;
+                    _totalReplaySize += length;
+                    fileSizes.Add(length);
+                }
+
+                if (_totalReplaySize > 0)
+                {
+                    // (size + 512) / 1024 rounds to the nearest K: 1536 bytes shows as 2 K and 1535
+                    // bytes as 1 K. The tooltip keeps its previous text when the total is zero.
+                    ToolTipReplaySize = _totalSize + ": " + ((_totalReplaySize + 512) / 1024) + " K";
+
+                    foreach (long fsize in fileSizes)
+                    {
+                        // The shares sum to 1 and stay in list order, which CalculateProgressPosition
+                        // relies on when it indexes them by file position.
+                        _fileSizesInPercent.Add((double)fsize / (double)_totalReplaySize);
+                    }
                 }
             }
         }
@@ -473,7 +485,7 @@ namespace Lornevia.ScreenManagement.WindowManager
 
         private void ButtonStopClick(object sender, RoutedEventArgs e)
         {
-            if (_parameterReplayState != null)
+            if (_transceiverManager != null)
             {
                 int error;
 
@@ -676,6 +688,18 @@ namespace Lornevia.ScreenManagement.WindowManager
         //**************************************************************************
         bool IComponentRunControl.ReleaseServices()
         {
+            // Undoes what AcquireServices set up, so nothing polls or reacts once the services are
+            // gone. The language and data source managers offer no way to drop an observer.
+            _timerProgress.Stop();
+            _transceiverManager = null;
+            if (_parameterSet != null)
+            {
+                _parameterSet.Unsubscribe();
+            }
+            _parameterReplayState.ValueChangeEvent -= ParameterReplayStateValueChangeEvent;
+            _parameterReplayFileName.ValueChangeEvent -= ParameterReplayFileNameValueChangeEvent;
+            _parameterPingInterval.ValueChangeEvent -= ParameterPingIntervalValueChangeEvent;
+            _parameterOperationMode.ValueChangeEvent -= ParameterOperationModeValueChangeEvent;
             return (true);
         }
 
@@ -714,6 +738,8 @@ namespace Lornevia.ScreenManagement.WindowManager
                 // and the progress timer do nothing while it is null.
                 _transceiverManager = integrator.GetService(typeof(ITransceiverManager))
                     as IParameterProviderDN;
+                // Again after a ReleaseServices, which stops it.
+                _timerProgress.Start();
 
                 InitializeParameters(_locator.LocateService(typeof(IParameterServer)) as IParameterServer);
 

@@ -20,6 +20,11 @@ namespace Lornevia.ScreenManagement.WindowManager
         [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
         public static extern bool DeleteObject(IntPtr hObject);
 
+        [DllImport("user32.dll", EntryPoint = "GetSystemMetrics")]
+        private static extern int GetSystemMetrics(int nIndex);
+        private const int SmCxScreen = 0;
+        private const int SmCyScreen = 1;
+
         private string _folder = "";
         public string Folder
         {
@@ -57,15 +62,17 @@ namespace Lornevia.ScreenManagement.WindowManager
         }
         public void MakeSnapShot(Window window2Copy, string format, string filename)
         {
-            // FileMode.Create replaces any existing file of the same name.
-            var fsout = new FileStream(Folder + "\\" + filename + ".jpg", FileMode.Create);
-            var bfenc = new JpegBitmapEncoder();
-            // The screen is copied twice: once at full size for the frame and once more for its
-            // thumbnail.
-            bfenc.Frames.Add(BitmapFrame.Create(CopyScreen("main"), CopyScreen("thumbnail")));
-            bfenc.Save(fsout);
-            fsout.Flush();
-            fsout.Close();
+            // FileMode.Create replaces any existing file of the same name. The stream is closed even
+            // when the copy or the encoding throws.
+            using (var fsout = new FileStream(Folder + "\\" + filename + ".jpg", FileMode.Create))
+            {
+                var bfenc = new JpegBitmapEncoder();
+                // The screen is copied twice: once at full size for the frame and once more for its
+                // thumbnail.
+                bfenc.Frames.Add(BitmapFrame.Create(CopyScreen("main"), CopyScreen("thumbnail")));
+                bfenc.Save(fsout);
+                fsout.Flush();
+            }
             GC.Collect();
         }
         public void OpenSnapShotFolder()
@@ -75,28 +82,29 @@ namespace Lornevia.ScreenManagement.WindowManager
 
         private static BitmapSource CopyScreen(string mode)
         {
-            var screenBmp = new Bitmap(
-                (int)SystemParameters.PrimaryScreenWidth,
-                (int)SystemParameters.PrimaryScreenHeight,
-                PixelFormat.Format32bppArgb);
+            // The copy is sized in the screen's pixels. SystemParameters gives device-independent
+            // units, fewer than the pixels when the display is scaled above 100 percent.
+            using (var screenBmp = new Bitmap(
+                GetSystemMetrics(SmCxScreen),
+                GetSystemMetrics(SmCyScreen),
+                PixelFormat.Format32bppArgb))
+            using (var screenGfx = Graphics.FromImage(screenBmp))
+            {
+                screenGfx.CopyFromScreen(0, 0, 0, 0, screenBmp.Size);
 
-            var screenGfx = Graphics.FromImage(screenBmp);
-            screenGfx.CopyFromScreen(0, 0, 0, 0, screenBmp.Size);
+                // The thumbnail is one tenth of the primary screen each way, truncated. For example,
+                // 1920x1080 gives 192x108.
+                BitmapSizeOptions sizeOptions = mode == "thumbnail" ?
+                    BitmapSizeOptions.FromWidthAndHeight((int)SystemParameters.PrimaryScreenWidth / 10, (int)SystemParameters.PrimaryScreenHeight / 10)
+                    : BitmapSizeOptions.FromWidthAndHeight(screenBmp.Width, screenBmp.Height);
 
-            // The thumbnail is one tenth of the primary screen each way, truncated. For example,
-            // 1920x1080 gives 192x108.
-            BitmapSizeOptions sizeOptions = mode == "thumbnail" ?
-                BitmapSizeOptions.FromWidthAndHeight((int)SystemParameters.PrimaryScreenWidth / 10, (int)SystemParameters.PrimaryScreenHeight / 10)
-                : BitmapSizeOptions.FromWidthAndHeight((int)SystemParameters.PrimaryScreenWidth, (int)SystemParameters.PrimaryScreenHeight);
-
-            IntPtr handle = screenBmp.GetHbitmap();
-            BitmapSource bs = Imaging.CreateBitmapSourceFromHBitmap(handle, IntPtr.Zero, Int32Rect.Empty, sizeOptions);
-            // GetHbitmap hands out a GDI handle that the Bitmap does not own. Without
-            // DeleteObject, every capture would leak one.
-            DeleteObject(handle);
-            screenBmp.Dispose();
-            screenGfx.Dispose();
-            return bs;
+                IntPtr handle = screenBmp.GetHbitmap();
+                BitmapSource bs = Imaging.CreateBitmapSourceFromHBitmap(handle, IntPtr.Zero, Int32Rect.Empty, sizeOptions);
+                // GetHbitmap hands out a GDI handle that the Bitmap does not own. Without
+                // DeleteObject, every capture would leak one.
+                DeleteObject(handle);
+                return bs;
+            }
         }
     }
 }

@@ -689,8 +689,8 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
         /// <summary>
         /// State is loaded before NotifyActivating so the derived form sees the restored position
-        /// and size. Any exception falls through to return 0, the same code as a dialog closed with
-        /// a true result.
+        /// and size. Any exception falls through to return 2, the code of a form not closed with a
+        /// true result.
         /// </summary>
         public UInt32 Activate(int lModeless)
         {
@@ -722,23 +722,26 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
             {
             }
 
-            return 0;
+            return 2;
         }
 
         /// <summary>
-        /// State must be saved before InternalReleaseSevices, because that call clears storage and
-        /// nothing would be written afterwards.
+        /// base.OnClosing raises Closing first, so a close that a handler cancels keeps the state
+        /// and the services. State must be saved before InternalReleaseSevices, because that call
+        /// clears storage and nothing would be written afterwards.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            if (null != storage)
-            {
-                SaveState(storage, false, null);
-            }
-            // release internal referenced binary_server as last as possible 
-            InternalReleaseSevices();
-
             base.OnClosing(e);
+            if (!e.Cancel)
+            {
+                if (null != storage)
+                {
+                    SaveState(storage, false, null);
+                }
+                // release internal referenced binary_server as last as possible 
+                InternalReleaseSevices();
+            }
         }
 
         #endregion

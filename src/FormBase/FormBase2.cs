@@ -705,14 +705,14 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
     /// <param name="e">Event argument</param>
     protected override void OnClosing(CancelEventArgs e)
     {
-      // The view model is told before base.OnClosing raises Closing, so Close is called on it even
-      // if a Closing handler then cancels.
-      if (_viewModel != null)
+      // base.OnClosing raises Closing first, so the view model is closed only when no Closing
+      // handler cancels.
+      base.OnClosing(e);
+
+      if (_viewModel != null && !e.Cancel)
       {
         _viewModel.Close();
       }
-
-      base.OnClosing(e);
     }
 
     /// <summary>
