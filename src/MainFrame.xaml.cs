@@ -429,7 +429,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                             {
                                 // Shutdown mode is announced to the parameter server before
                                 // components stop, so other components can see it while they stop.
-                                paramServer.SetParameterNC_r("Local/OperationControl/OperationMode", (object)(Int32)OperationMode.Shutdown, out result);
+                                paramServer.SetParameterNC_r("Local/OperationControl/OperationMode", (Int32)OperationMode.Shutdown, out result);
                             }
                             
                             IOnOff onOff = LocateService<IOnOff>();
@@ -753,7 +753,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                     let e = new { o = o, ci = o as IComponentInfo }
                     where e.ci != null
                     where e.ci.Name == child
-                    select e.o).FirstOrDefault() as object;
+                    select e.o).FirstOrDefault();
         }
         #endregion
 
@@ -1412,14 +1412,13 @@ namespace Lornevia.ScreenManagement.WindowManager
         private static Color ConvertToWpfColor(System.Drawing.Color oldColor)
         {
             // Copies the ARGB bytes one to one from a System.Drawing color to a WPF color.
-            Color color = new Color
+            return new Color
                               {
                                   R = oldColor.R, 
                                   G = oldColor.G, 
                                   B = oldColor.B, 
                                   A = oldColor.A
                               };
-            return color;
         }
         #endregion
         public ITopBar TopBar
@@ -1462,8 +1461,8 @@ namespace Lornevia.ScreenManagement.WindowManager
                     //Note - in general, for dynamic advisory, Initialize() may need
                     //to be called again when the active source changes, otherwise the live
                     //local proxies will not be updated.
-                    _paramSet.Add(((ParameterProxy)_parameterOperationMode).Initialize("OperationControl/MainOperation"));
-                    ((ParameterProxy)_parameterOperationMode).ValueChangeEvent += ParameterOperationModeValueChangeEvent;
+                    _paramSet.Add(_parameterOperationMode.Initialize("OperationControl/MainOperation"));
+                    _parameterOperationMode.ValueChangeEvent += ParameterOperationModeValueChangeEvent;
                 }
                 else if (_paramSet.IsValid())
                 {

@@ -368,8 +368,7 @@ namespace Lornevia.ScreenManagement.WindowManager
 
         private DependencyObject GetChildControl(string ctrlName)
         {
-            DependencyObject ctrl = (DependencyObject)GetTemplateChild(ctrlName);
-            return ctrl;
+            return GetTemplateChild(ctrlName);
         }
 
         public Visibility ConfigureButtonVisibility

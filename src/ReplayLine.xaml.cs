@@ -277,11 +277,11 @@ namespace Lornevia.ScreenManagement.WindowManager
                             startValue += _fileSizesInPercent[i];
                         }
 
-                        Percent = startValue + ((double)_replayFileOffset / (double)_totalReplaySize);
+                        Percent = startValue + ((double)_replayFileOffset / _totalReplaySize);
                     }
                     else
                     {
-                        Percent = (double)_replayFileOffset / (double)_totalReplaySize;
+                        Percent = (double)_replayFileOffset / _totalReplaySize;
                     }
                 }
             }
@@ -336,7 +336,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                     {
                         // The shares sum to 1 and stay in list order, which CalculateProgressPosition
                         // relies on when it indexes them by file position.
-                        _fileSizesInPercent.Add((double)fsize / (double)_totalReplaySize);
+                        _fileSizesInPercent.Add((double)fsize / _totalReplaySize);
                     }
                 }
             }

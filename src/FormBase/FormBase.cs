@@ -578,8 +578,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
         /// </summary>
         private DependencyObject GetChildControl(string ctrlName)
         {
-            DependencyObject ctrl = this.GetTemplateChild(ctrlName);
-            return ctrl;
+            return this.GetTemplateChild(ctrlName);
         }
 
         private void OnCloseButtonClick(object sender, RoutedEventArgs e)

@@ -659,8 +659,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
     {
       // GetTemplateChild returns null when no element has this name, so every caller checks for
       // null.
-      DependencyObject obj = GetTemplateChild(ctrlName);
-      return obj;
+      return GetTemplateChild(ctrlName);
     }
 
     /// <summary>
