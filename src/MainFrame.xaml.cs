@@ -232,12 +232,12 @@ namespace Lornevia.ScreenManagement.WindowManager
         // Create instance of user control and add to panel if succeded
         private static UserControl AddUserControl(string assemblyName, string namespaceUserControl, Panel panel)
         {
-            UserControl temp = Instantiator.CreateInstance<UserControl>(assemblyName, namespaceUserControl);
+            UserControl userControl = Instantiator.CreateInstance<UserControl>(assemblyName, namespaceUserControl);
 
-            if (temp != null)
+            if (userControl != null)
             {
-                panel.Children.Add(temp);
-                return temp;
+                panel.Children.Add(userControl);
+                return userControl;
             }
             return null;
         }
@@ -1194,9 +1194,9 @@ namespace Lornevia.ScreenManagement.WindowManager
 
                 if (parameterName == "MenuPinned")
                 {
-                    bool temp = (Int32)parameterValue != 0;
-                    _menuPinned.Value = temp;
-                    SetMenuOn(temp);
+                    bool pinned = (Int32)parameterValue != 0;
+                    _menuPinned.Value = pinned;
+                    SetMenuOn(pinned);
                 }
 
                 // Apart from the two command parameters, every value is also stored in the
@@ -1248,7 +1248,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                     // If Default load expects an XMLnode input
                     _rootDefaultState = new ParamStg(pUnkStateContext);
 
-                    Func<int, RunControlWrapper, int> lambda =
+                    Func<int, RunControlWrapper, int> loadControlState =
                             (current, control) =>
                             {
                                 return PersistStateUtil.LoadPersistState(_rootDefaultState.OpenKey(control.Name),
@@ -1261,7 +1261,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                     // Aggregate threads the running result through each LoadPersistState call, but
                     // its return value is discarded, so result here stays at its initial 0 and is
                     // later overwritten by the top bar call.
-                    _objectInfoControls.Aggregate(result, lambda);
+                    _objectInfoControls.Aggregate(result, loadControlState);
 
                     //Call LoadState_r() on the objects which are not RunControls
                     ((IPersistStateDN)_topBar).LoadState_r(_rootDefaultState.OpenKey(((IObjectInfo)_topBar).Name), persistStateFlag, pIUnkClientsEnum, out result);
@@ -1360,16 +1360,16 @@ namespace Lornevia.ScreenManagement.WindowManager
                     // under the same key it is read from.
                     if (name != null)
                     {
-                        IStructuredParameterStorage2 structuredParameterStorage = pUnkStateContext as IStructuredParameterStorage2;
+                        IStructuredParameterStorage2 parentStg = pUnkStateContext as IStructuredParameterStorage2;
 
-                        if (structuredParameterStorage != null)
+                        if (parentStg != null)
                         {
                             // Invoke SaveState_r() on object in storage and continue
-                            IStructuredParameterStorage2 structuredParameterStorage2 = structuredParameterStorage.OpenKey(name) as IStructuredParameterStorage2;
+                            IStructuredParameterStorage2 childStg = parentStg.OpenKey(name) as IStructuredParameterStorage2;
 
-                            if (structuredParameterStorage2 != null)
+                            if (childStg != null)
                             {
-                                result = PersistStateUtil.SavePersistState(structuredParameterStorage2, runtimeControl.Control, persistStateFlag, pIUnkClientsEnum, result);
+                                result = PersistStateUtil.SavePersistState(childStg, runtimeControl.Control, persistStateFlag, pIUnkClientsEnum, result);
                             }
                         }
                     }

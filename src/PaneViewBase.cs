@@ -161,22 +161,22 @@ namespace Lornevia.ScreenManagement.WindowManager
             base.OnApplyTemplate();
 
             // A template that leaves out a part simply loses that behaviour and raises no error.
-            Button cb = GetChildControl("CloseButton") as Button;
-            if (cb != null)
+            Button closeButton = GetChildControl("CloseButton") as Button;
+            if (closeButton != null)
             {
-                cb.Click += new RoutedEventHandler(closeButton_Click);
+                closeButton.Click += new RoutedEventHandler(closeButton_Click);
             }
 
-            Button sb = GetChildControl("ReArrangeButton") as Button;
-            if (sb != null)
+            Button reArrangeButton = GetChildControl("ReArrangeButton") as Button;
+            if (reArrangeButton != null)
             {
-                sb.Click += new RoutedEventHandler(reArrangeButton_Click);
+                reArrangeButton.Click += new RoutedEventHandler(reArrangeButton_Click);
             }
 
-            Button cfb = GetChildControl("ConfigureButton") as Button;
-            if (cfb != null)
+            Button configureButton = GetChildControl("ConfigureButton") as Button;
+            if (configureButton != null)
             {
-                cfb.Click += new RoutedEventHandler(configureButton_Click);
+                configureButton.Click += new RoutedEventHandler(configureButton_Click);
             }
 
             paneViewGrid = GetChildControl("PaneViewGrid") as Grid;
@@ -200,9 +200,9 @@ namespace Lornevia.ScreenManagement.WindowManager
                 title.Text = startTitle;
             }
 
-            closeButtonBuilder = new Lornevia.CommonAndInterfaces.Utility.ButtonBuilder(serviceProvider, cb, Lornevia.CommonAndInterfaces.Utility.WpfScreenMeasure.Dimension(0.023), "PaneIconCloseNormal", "PaneIconCloseDisabled", 1.0);
-            reArrangeButtonBuilder = new Lornevia.CommonAndInterfaces.Utility.ButtonBuilder(serviceProvider, sb, Lornevia.CommonAndInterfaces.Utility.WpfScreenMeasure.Dimension(0.023), "PaneIconReArrangeNormal", "PaneIconReArrangeDisabled", 1.0);
-            configureButtonBuilder = new Lornevia.CommonAndInterfaces.Utility.ButtonBuilder(serviceProvider, cfb, Lornevia.CommonAndInterfaces.Utility.WpfScreenMeasure.Dimension(0.023), "PaneIconConfigureNormal", "PaneIconConfigureDisabled", 1.0);
+            closeButtonBuilder = new Lornevia.CommonAndInterfaces.Utility.ButtonBuilder(serviceProvider, closeButton, Lornevia.CommonAndInterfaces.Utility.WpfScreenMeasure.Dimension(0.023), "PaneIconCloseNormal", "PaneIconCloseDisabled", 1.0);
+            reArrangeButtonBuilder = new Lornevia.CommonAndInterfaces.Utility.ButtonBuilder(serviceProvider, reArrangeButton, Lornevia.CommonAndInterfaces.Utility.WpfScreenMeasure.Dimension(0.023), "PaneIconReArrangeNormal", "PaneIconReArrangeDisabled", 1.0);
+            configureButtonBuilder = new Lornevia.CommonAndInterfaces.Utility.ButtonBuilder(serviceProvider, configureButton, Lornevia.CommonAndInterfaces.Utility.WpfScreenMeasure.Dimension(0.023), "PaneIconConfigureNormal", "PaneIconConfigureDisabled", 1.0);
 
             // Applies a visibility that was set before the builders existed.
             configureButtonBuilder.Visibility = ConfigureButtonVisibility;
@@ -452,22 +452,22 @@ namespace Lornevia.ScreenManagement.WindowManager
                 // When the first-call bit is set nothing is read and the result stays OK.
                 if ((PersistFirstCall & persistStateFlag) == 0)
                 {
-                    ParamStg paramStgMiniMap = new ParamStg(pUnkStateContext);
+                    ParamStg paramStg = new ParamStg(pUnkStateContext);
 
-                    if (paramStgMiniMap == null)
+                    if (paramStg == null)
                     {
                         result = PersistStateNotFound;
                         return;
                     }
-                    Position = new Point(paramStgMiniMap.GetDoubleValue("Left", Position.X), paramStgMiniMap.GetDoubleValue("Top", Position.Y));
+                    Position = new Point(paramStg.GetDoubleValue("Left", Position.X), paramStg.GetDoubleValue("Top", Position.Y));
                     // Position was already applied just above, so the flag is raised only
                     // afterwards. It makes the next outside Position set be ignored once so the
                     // stored place survives.
                     loaded = true; // Cause Position.set not to execute
                     // Missing keys fall back to the current Height and Width.
-                    Height = paramStgMiniMap.GetDoubleValue("Height", Height);
-                    Width = paramStgMiniMap.GetDoubleValue("Width", Width);
-                    result = OnLoadState(paramStgMiniMap, result);
+                    Height = paramStg.GetDoubleValue("Height", Height);
+                    Width = paramStg.GetDoubleValue("Width", Width);
+                    result = OnLoadState(paramStg, result);
                 }
             }
             catch (Exception ex)

@@ -471,7 +471,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
         public void Apply()
         {
-            var change = ApplyButtonCursor;
+            var previousCursor = ApplyButtonCursor;
             // The button shows AcceptCursor while changes are accepted and listeners run, then
             // gets its previous cursor back.
             ApplyButtonCursor = AcceptCursor;
@@ -480,7 +480,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
             ApplyIsEnabled = AcceptChanges();
             if (OnApply != null)
                 OnApply(this, null);
-            ApplyButtonCursor = change;
+            ApplyButtonCursor = previousCursor;
         }
 
         /// <summary>
@@ -500,7 +500,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
         public void OK()
         {
-            var change = OkButtonCursor;
+            var previousCursor = OkButtonCursor;
             OkButtonCursor = AcceptCursor;
             // OnOk is raised only when AcceptChanges returns false. The base AcceptChanges always
             // returns false, so overrides that return true suppress it. OnClose is raised either
@@ -509,7 +509,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
             {
                 OnOk(this, null);
             }
-            OkButtonCursor = change;
+            OkButtonCursor = previousCursor;
 
             if (OnClose != null)
             {
