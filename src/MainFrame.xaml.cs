@@ -550,7 +550,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                         // and the panel spans two columns aligned to the outer edge, so the
                         // echogram is not resized.
                         grid.ColumnDefinitions[OurGrid.ColumnRightMenu].Width = new GridLength(0);
-                        Grid.SetColumn(panelMenuSystem, 1);
+                        Grid.SetColumn(panelMenuSystem, OurGrid.ColumnWindow);
                         panelMenuSystem.HorizontalAlignment = HorizontalAlignment.Right;
 
                         MenuSystem.Position = menuPosition;
@@ -560,7 +560,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                 else if (menuFloat)
                 {
                     grid.ColumnDefinitions[OurGrid.ColumnLeftMenu].Width = new GridLength(0);
-                    Grid.SetColumn(panelMenuSystem, 0);
+                    Grid.SetColumn(panelMenuSystem, OurGrid.ColumnLeftMenu);
                     panelMenuSystem.HorizontalAlignment = HorizontalAlignment.Left;
 
                     MenuSystem.Position = menuPosition;
@@ -602,7 +602,7 @@ namespace Lornevia.ScreenManagement.WindowManager
                 // the single middle column, which undoes any pinned layout.
                 grid.ColumnDefinitions[OurGrid.ColumnLeftMenu].Width = new GridLength(0);
                 grid.ColumnDefinitions[OurGrid.ColumnRightMenu].Width = new GridLength(0);
-                Grid.SetColumn(gridEchogram, 1);
+                Grid.SetColumn(gridEchogram, OurGrid.ColumnWindow);
                 Grid.SetColumnSpan(gridEchogram, 1);
             }
         }
