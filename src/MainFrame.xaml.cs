@@ -49,7 +49,7 @@ namespace Lornevia.ScreenManagement.WindowManager
             public const int ColumnRightMenu = 2;
         }
 
-        private enum ScreenPostition
+        private enum ScreenPosition
         {
             Left = 0,
             Right = 1,
@@ -94,7 +94,7 @@ namespace Lornevia.ScreenManagement.WindowManager
 
         // Timer is used to set the menu sytem on or off when mouse moves to an edge of the screen 
         private readonly DispatcherTimer _menuTimer = new DispatcherTimer();
-        private ScreenPostition _mouseInScreenPosition = ScreenPostition.Center;
+        private ScreenPosition _mouseInScreenPosition = ScreenPosition.Center;
         private Point _previousMousePoint = new Point(MainFrame.HorizontalMargin, MainFrame.HorizontalMargin);
 
         private ParameterProxySet _paramSet;                         // Subscribed parameter
@@ -288,29 +288,29 @@ namespace Lornevia.ScreenManagement.WindowManager
                 // The interval is set and the timer restarted only when the zone changes (setting
                 // the interval of a running timer restarts it too), so staying at an edge does not
                 // keep postponing the tick.
-                if (ScreenPostition.Left != _mouseInScreenPosition)
+                if (ScreenPosition.Left != _mouseInScreenPosition)
                 {
                     _menuTimer.Interval = new TimeSpan(0, 0, 0, 0, _msMenuLeftOnDelay);
                     _menuTimer.Stop();
-                    _mouseInScreenPosition = ScreenPostition.Left;
+                    _mouseInScreenPosition = ScreenPosition.Left;
                     _menuTimer.Start();
                 }
             }
             else if (mousePos.X >= (grid.ActualWidth - HorizontalMargin) && mousePos.X < grid.ActualWidth + 50)
             {
-                if (ScreenPostition.Right != _mouseInScreenPosition)
+                if (ScreenPosition.Right != _mouseInScreenPosition)
                 {
                     _menuTimer.Interval = new TimeSpan(0, 0, 0, 0, _msMenuRightOnDelay);
                     _menuTimer.Stop();
-                    _mouseInScreenPosition = ScreenPostition.Right;
+                    _mouseInScreenPosition = ScreenPosition.Right;
                     _menuTimer.Start();
                 }
             }
-            else if (ScreenPostition.Center != _mouseInScreenPosition)
+            else if (ScreenPosition.Center != _mouseInScreenPosition)
             {
                 _menuTimer.Interval = new TimeSpan(0, 0, 0, 0, _msMenuOffDelay);
                 _menuTimer.Stop();
-                _mouseInScreenPosition = ScreenPostition.Center;
+                _mouseInScreenPosition = ScreenPosition.Center;
                 _menuTimer.Start();
             }
         }
@@ -322,13 +322,13 @@ namespace Lornevia.ScreenManagement.WindowManager
             // tick repeats the float request or the hide check for the zone last recorded.
             switch (_mouseInScreenPosition)
             {
-                case ScreenPostition.Left:
+                case ScreenPosition.Left:
                     SetMenuFloat(true, MenuPosition.Left);
                     break;
-                case ScreenPostition.Right:
+                case ScreenPosition.Right:
                     SetMenuFloat(true, MenuPosition.Right);
                     break;
-                case ScreenPostition.Center:
+                case ScreenPosition.Center:
                     UserControl menuSystem = MenuSystem as UserControl;
 
                     if (menuSystem != null && menuSystem.Visibility == Visibility.Visible)

@@ -597,7 +597,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
         /// ReleaseServices runs before the fields are cleared, so a derived override can still use
         /// them.
         /// </summary>
-        private void InternalReleaseSevices()
+        private void InternalReleaseServices()
         {
             ReleaseServices();
             integrator = null;
@@ -726,7 +726,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
         /// <summary>
         /// base.OnClosing raises Closing first, so a close that a handler cancels keeps the state
-        /// and the services. State must be saved before InternalReleaseSevices, because that call
+        /// and the services. State must be saved before InternalReleaseServices, because that call
         /// clears storage and nothing would be written afterwards.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
@@ -739,7 +739,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
                     SaveState(storage, false, null);
                 }
                 // release internal referenced binary_server as last as possible 
-                InternalReleaseSevices();
+                InternalReleaseServices();
             }
         }
 

@@ -447,7 +447,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
             {
                 SaveState(Storage, false, null);
             }
-            InternalReleaseSevices();
+            InternalReleaseServices();
         }
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace Lornevia.ScreenManagement.WindowManager.FormBase
 
         #endregion
 
-        private void InternalReleaseSevices()
+        private void InternalReleaseServices()
         {
             ReleaseServices();
             ComponentIntegrator = null;
