@@ -1,7 +1,6 @@
 namespace Lornevia.ScreenManagement.WindowManager
 {
     using System;
-    using Lornevia.CommonAndInterfaces.Interop;
     using Lornevia.CommonAndInterfaces.Interop.PersistState;
     using Lornevia.CommonAndInterfaces.Utility;
     using Lornevia.CommonAndInterfaces.Utility.Logging;
